@@ -62,8 +62,9 @@ namespace AppKonekcije
                 daPunjenjaDsDestinacije.Fill(dsDestinacije,nazivTabele_u_DS_dest);
                 return dsDestinacije;
             }
-            catch(Exception)
+            catch(Exception exc)
             {
+                MessageBox.Show(exc.Message);
                 // On any failure this returns null when the error came before the DataSet was
                 // created, or the partly filled DataSet otherwise.
                 return dsDestinacije;
@@ -104,8 +105,8 @@ namespace AppKonekcije
         public void Brisi_prost_Unos(string kolonaKljuca, string kljucTabele, string nazivTabele)
         {
             // The key is bound as a parameter, but the table and column names are spliced into the
-            // text, and LIKE means % or _ in the key can match and delete several rows.
-            string brisanjeUnosa = "Delete From " + nazivTabele + " Where " + kolonaKljuca + " LIKE @kljuc";
+            // text.
+            string brisanjeUnosa = "Delete From " + nazivTabele + " Where " + kolonaKljuca + " = @kljuc";
             try
             {
                 this.konektujSe();

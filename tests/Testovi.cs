@@ -30,7 +30,7 @@ public class Testovi : IDisposable
         {
             SqlCommand cmd = new SqlCommand(upit, baza.konekcija);
             cmd.Parameters.AddWithValue("@a", "Novi Sad");
-            cmd.Parameters.AddWithValue("@b", "Novi Pazar");
+            cmd.Parameters.AddWithValue("@b", "Novi_Sad");
             cmd.Parameters.AddWithValue("@c", "Beograd");
             cmd.ExecuteNonQuery();
         }
@@ -62,6 +62,7 @@ public class Testovi : IDisposable
         Assert.Equal(3, gradovi.Rows.Count);
         Assert.Equal("Beograd", gradovi.Rows[0][0]);
         Assert.Empty(baza.ucitajPodatke(null, "SELECT * FROM Nema", null, "Nema").Tables);
+        Assert.Single(poruke);
     }
 
     [Fact]
@@ -75,11 +76,11 @@ public class Testovi : IDisposable
     [Fact]
     public void BrisiProstUnos()
     {
-        baza.Brisi_prost_Unos("Naziv", "Novi%", "Grad");
+        baza.Brisi_prost_Unos("Naziv", "Novi_Sad", "Grad");
         Assert.Single(poruke);
-        Assert.Equal(1, baza.izbrojUnose("Grad", baza.konekcija));
+        Assert.Equal(2, baza.izbrojUnose("Grad", baza.konekcija));
         baza.Brisi_prost_Unos("Naziv", "Beograd", "Grad");
         Assert.Equal(3, poruke.Count);
-        Assert.Equal(1, baza.izbrojUnose("Grad", baza.konekcija));
+        Assert.Equal(2, baza.izbrojUnose("Grad", baza.konekcija));
     }
 }
