@@ -82,11 +82,11 @@ namespace AppKonekcije
             {
                 int br = 0;
                 this.konektujSe();
-                string ispis = "Select Count(*) FROM  " + imeTabeleKojojSeBrojeUnosi + "";
+                string ispis = "Select Count(*) FROM  " + imeTabeleKojojSeBrojeUnosi;
                 SqlCommand cmd = new SqlCommand(ispis, konekcija);
                 SqlDataReader res = cmd.ExecuteReader();
                 if (res.HasRows)
-                    while ((res.Read()))
+                    while (res.Read())
                         br = Convert.ToInt32(res.GetValue(0).ToString());
                 res.Close();
                 this.zatvoriKonekciju();
