@@ -87,7 +87,7 @@ namespace AppKonekcije
                 SqlDataReader res = cmd.ExecuteReader();
                 if (res.HasRows)
                     while (res.Read())
-                        br = Convert.ToInt32(res.GetValue(0).ToString());
+                        br = Convert.ToInt32(res.GetValue(0));
                 res.Close();
                 this.zatvoriKonekciju();
 
